@@ -76,7 +76,7 @@ public partial class AssociationsWindow : Window
         if (list.Count == 0) { LblStatus.Text = Loc.T("Bitte mindestens ein Format auswählen."); return; }
         try
         {
-            FileAssociationService.Register(list, portable: false);
+            FileAssociationService.Register(list, claimUnassigned: false);
             // Reload comes before opening the settings, so the table already shows the new
             // registration state.
             Reload();
@@ -126,7 +126,7 @@ public partial class AssociationsWindow : Window
         {
             // The extension is registered first so that ElroTro is offered in the following
             // "Open with" dialog.
-            FileAssociationService.Register(new[] { ext }, portable: false);
+            FileAssociationService.Register(new[] { ext }, claimUnassigned: false);
             FileAssociationService.OpenWithDialog(ext);
             LblStatus.Text = Loc.F("„Öffnen mit“-Dialog für .{0}: ElroTro wählen und „Immer diese App verwenden“ bestätigen.", ext);
         }

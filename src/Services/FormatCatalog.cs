@@ -19,17 +19,17 @@ public static class FormatCatalog
     {
         // Standard / WPF-Bordmittel
         new("jpg", "JPEG"), new("jpeg", "JPEG"), new("jpe", "JPEG"), new("jfif", "JPEG"),
-        new("png", "PNG", canAnimate: true),
-        new("apng", "APNG", FormatKind.Animated, canAnimate: true),
-        new("gif", "GIF", FormatKind.Animated, canAnimate: true),
+        new("png", "PNG", CanBeAnimated: true),
+        new("apng", "APNG", FormatKind.Animated, CanBeAnimated: true),
+        new("gif", "GIF", FormatKind.Animated, CanBeAnimated: true),
         new("bmp", "BMP"), new("tif", "TIFF"), new("tiff", "TIFF"),
         new("ico", "Icon"), new("cur", "Cursor"), new("dib", "Bitmap (DIB)"),
         new("rle", "Bitmap (RLE)"), new("jxr", "JPEG XR"), new("wdp", "JPEG XR (WDP)"),
         new("hdp", "JPEG XR (HDP)"),
 
         // Moderne Formate
-        new("webp", "WebP", FormatKind.Modern, canAnimate: true),
-        new("avif", "AVIF", FormatKind.Modern, canAnimate: true),
+        new("webp", "WebP", FormatKind.Modern, CanBeAnimated: true),
+        new("avif", "AVIF", FormatKind.Modern, CanBeAnimated: true),
         new("heic", "HEIC", FormatKind.Modern), new("heif", "HEIF", FormatKind.Modern),
         new("hif", "HEIF", FormatKind.Modern),
         new("heics", "HEIC (Animation)", FormatKind.Modern),
@@ -40,9 +40,9 @@ public static class FormatCatalog
         new("svg", "SVG", FormatKind.Vector),
         new("eps", "EPS", FormatKind.Vector),
         new("epsi", "EPS (Vorschau)", FormatKind.Vector),
-        new("ai", "Adobe Illustrator", FormatKind.Vector, canDecode: false),
-        new("ps", "PostScript", FormatKind.Vector, canDecode: false),
-        new("pdf", "PDF (erste Seite)", FormatKind.Vector, canDecode: false),
+        new("ai", "Adobe Illustrator", FormatKind.Vector, InAssociations: false),
+        new("ps", "PostScript", FormatKind.Vector, InAssociations: false),
+        new("pdf", "PDF (erste Seite)", FormatKind.Vector, InAssociations: false),
         new("emf", "EMF", FormatKind.Vector),
         new("wmf", "WMF", FormatKind.Vector),
 
@@ -133,7 +133,7 @@ public static class FormatCatalog
         new("otb", "OTB", FormatKind.Other),
         new("palm", "Palm Bitmap", FormatKind.Other),
         new("pgx", "PGX", FormatKind.Other),
-        new("webm", "WebM (Video)", FormatKind.Video, canAnimate: true),
+        new("webm", "WebM (Video)", FormatKind.Video, CanBeAnimated: true),
     };
 
     public static IReadOnlyList<FormatInfo> Formats => All;

@@ -6,6 +6,7 @@ namespace ElroTro.Services;
 /// A two-int point for the IFolderView outputs, declared apart from Native.POINT.
 /// </summary>
 [StructLayout(LayoutKind.Sequential)] internal struct NPOINT { public int X, Y; }
+[StructLayout(LayoutKind.Sequential)] internal struct SIZE { public int cx, cy; public SIZE(int w, int h) { cx = w; cy = h; } }
 
 /// <summary>
 /// Methods must stay in vtable order with none missing; COM calls go by slot, so reordering calls

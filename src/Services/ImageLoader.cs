@@ -89,7 +89,7 @@ public static class ImageLoader
         if (ext == "avif" && animated) r.BrowserRecommended = true;
         // Raw also appears here, but in practice it is handled by the switch above and returns or
         // throws there, so this branch serves Modern, Project, Other and detected animations.
-        if (info.Kind is FormatKind.Modern or FormatKind.Project or FormatKind.Raw or FormatKind.Other || animated)
+        if (info.Kind is FormatKind.Modern or FormatKind.Photoshop or FormatKind.Raw or FormatKind.Other || animated)
         {
             // Sequences go to ImageMagick first because the WIC path returns one frame only; WIC
             // is the fallback and then yields a still image.
@@ -319,7 +319,7 @@ public static class ImageLoader
         }
     }
 
-    private static void FillInfo(LoadedImage r, ImageMagick.IMagickImage<ushort> img)
+    private static void FillInfo(LoadedImage r, ImageMagick.IMagickImage<byte> img)
     {
         // Bittiefe = Tiefe je Kanal; Bits/Pixel = Tiefe × Anzahl der Kanäle (RGBA = ×4).
         int bits = Convert.ToInt32(img.Depth);

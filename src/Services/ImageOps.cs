@@ -100,7 +100,7 @@ public static class ImageOps
     /// Wandelt ein MagickImage in ein gefrorenes WPF-BitmapSource (auf 8 Bit je Kanal reduziert),
     /// über einen schwach komprimierten PNG-Zwischenstream.
     /// </summary>
-    public static BitmapSource FromMagick(IMagickImage<ushort> img)
+    public static BitmapSource FromMagick(IMagickImage<byte> img)
     {
         // The reduction to 8 bits per channel changes the passed image itself.
         img.Depth = 8;
