@@ -73,6 +73,8 @@ public partial class App : Application
         // Settings must be loaded before localisation, editor lookup and OpenCL read from them.
         SettingsStore.Load();
         Loc.Init(SettingsStore.Current.UiLanguage);
+        if (!SettingsStore.Current.HardwareAcceleration)
+            System.Windows.Media.RenderOptions.ProcessRenderMode = System.Windows.Interop.RenderMode.SoftwareOnly;
         EditorLocator.EnsureLookup(false);
         // OpenCL failures are swallowed so startup continues without it.
         try { ImageMagick.OpenCL.IsEnabled = SettingsStore.Current.UseOpenCl; }

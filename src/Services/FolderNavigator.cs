@@ -69,7 +69,7 @@ public sealed class FolderNavigator : IDisposable
         UsedExplorerOrder = false;
         // Descending order does not apply when the Explorer order is used, because Explorer's
         // sequence is taken exactly as it stands.
-        if (s.SortMode == SortMode.Name)
+        if (s.SortMode == SortMode.Explorer)
         {
             var explorerOrder = ExplorerOrder.TryGetOrder(Directory);
             if (explorerOrder != null)

@@ -139,6 +139,9 @@ public sealed class ImageCanvas : Grid
         // unchanged, so the manual pan and zoom stay intact.
         bool resized = System.Math.Abs(_contentW - src.PixelWidth) > 0.5
                     || System.Math.Abs(_contentH - src.PixelHeight) > 0.5;
+        // Manual zoom keeps the same screen size: a sharper raster of the same picture gets a
+        // correspondingly smaller scale.
+        if (resized && !resetView && !_fit && _contentW > 0) _s *= _contentW / src.PixelWidth;
         _contentW = src.PixelWidth;
         _contentH = src.PixelHeight;
         _host.Width = _contentW;
