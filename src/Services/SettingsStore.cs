@@ -56,6 +56,8 @@ public static class SettingsStore
     private static readonly JsonSerializerOptions Json = new()
     {
         WriteIndented = true,
+        // WindowLeft/WindowTop default to NaN ("no position yet"), which JSON cannot hold as a number.
+        NumberHandling = JsonNumberHandling.AllowNamedFloatingPointLiterals,
         Converters = { new JsonStringEnumConverter() }
     };
 

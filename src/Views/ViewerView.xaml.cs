@@ -284,7 +284,8 @@ public partial class ViewerView : UserControl
             _vectorTimer.Start();
     }
 
-    private bool IsVector => _image != null && _path != null && FormatCatalog.Get(_path)?.Kind == FormatKind.Vector;
+    private bool IsVector => _image != null && _path != null
+        && FormatCatalog.NormalizeExt(Path.GetExtension(_path)) is var ext && (ext == "svg" || ImageLoader.IsGhostscriptVector(ext));
 
     private async void OnVectorTick(object? sender, EventArgs e)
     {
@@ -652,10 +653,12 @@ public partial class ViewerView : UserControl
         catch (Exception ex) { ShowMessage(Loc.T("Scannen nicht möglich:\n") + ex.Message); }
     }
 
-    private void Mail()
+    private async void Mail()
     {
         if (_path == null) return;
         ShowMessage(Loc.T("E-Mail wird vorbereitet …"));
+        // MAPI blockiert bis zum Schließen des Entwurfs: erst die Meldung zeichnen lassen
+        await Dispatcher.Yield(DispatcherPriority.Background);
         try
         {
             switch (MailService.Send(_path, out int code))
