@@ -456,7 +456,7 @@ public partial class ViewerView : UserControl
     /// <summary>Loads PreloadCount neighbours on each side; entries that left that range are dropped.</summary>
     private void Preload()
     {
-        int n = Math.Clamp(SettingsStore.Current.PreloadCount, 0, 3);
+        int n = SettingsStore.Current.PreloadCount;
         var wanted = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
         if (_path != null)
             for (int d = 1; d <= n; d++)
