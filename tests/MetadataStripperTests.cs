@@ -23,6 +23,10 @@ public sealed class MetadataStripperTests : IDisposable
         img.SetProfile(exif);
         img.SetProfile(ColorProfiles.AdobeRGB1998);
         img.Comment = "Urlaub";
+        // PNG-Textblöcke
+        img.SetAttribute("Author", "Max Mustermann");
+        img.SetAttribute("Copyright", "(c) Max Mustermann");
+        img.SetAttribute("Title", "Ferienhaus");
         var p = Path.Combine(_tmp.Path, name);
         img.Write(p);
         return p;
@@ -90,6 +94,20 @@ public sealed class MetadataStripperTests : IDisposable
         Assert.DoesNotContain(entries, e => e.Sensitive);
         Assert.Contains(entries, e => e.Name == "Model" && e.Value == "Cam X");
         Assert.Contains(entries, e => e.Group == "Farbprofil (ICC)");
+    }
+
+    [Fact]
+    public async Task PersonalOnly_Png_DropsAuthorAndCopyrightText_KeepsTitle()
+    {
+        var src = Image("a.png");
+        Assert.True(MetadataStripper.Inspect(src).Single(e => e.Name == "Author").Sensitive);
+
+        var dest = await Strip(src, StripMode.PersonalOnly);
+
+        using var r = new MagickImage(dest);
+        Assert.Null(r.GetAttribute("Author"));
+        Assert.Null(r.GetAttribute("Copyright"));
+        Assert.Equal("Ferienhaus", r.GetAttribute("Title"));
     }
 
     [Fact]

@@ -66,6 +66,10 @@ public static class MetadataStripper
                 }
             }
 
+            // Eigene Textfelder der Datei (PNG tEXt/zTXt/iTXt); Attribute mit Präfix (date:, png:, exif:) setzt ImageMagick selbst.
+            foreach (var a in img.AttributeNames.Where(a => !a.Contains(':') && a != "comment"))
+                list.Add(new("Text", a, img.GetAttribute(a) ?? "", IsPersonal(a)));
+
             foreach (var v in img.GetIptcProfile()?.Values ?? [])
                 list.Add(new("IPTC", v.Tag.ToString(), v.Value, true));
 
@@ -139,8 +143,9 @@ public static class MetadataStripper
             // Ohne Orientierungsfeld müssen die Pixel selbst aufrecht stehen.
             if (!o.KeepOrientation) img.AutoOrient();
             var orientation = img.Orientation;
-            // Der PNG-Schreiber legt Attribute als Textblöcke ab; exif:* (auch GPS) doppelt das Profil.
-            foreach (var a in img.AttributeNames.Where(a => a.StartsWith("exif:") || a.StartsWith("icc:")).ToList())
+            // Der PNG-Schreiber legt Attribute als Textblöcke ab; exif:* (auch GPS) doppelt das Profil,
+            // persönliche Textfelder (Author, Copyright) sollen nicht zurückgeschrieben werden.
+            foreach (var a in img.AttributeNames.Where(a => a.StartsWith("exif:") || a.StartsWith("icc:") || (!a.Contains(':') && IsPersonal(a))).ToList())
                 img.RemoveAttribute(a);
 
             if (o.Mode == StripMode.All)
