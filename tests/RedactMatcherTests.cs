@@ -14,19 +14,21 @@ public sealed class RedactMatcherTests
     private static List<RedactHit> Find(string text, ISet<RedactKind> kinds, params string[] terms) =>
         RedactMatcher.Find(new[] { Line(text) }, kinds, terms);
 
+    // The kind by name: xunit can't serialize an enum of the program's assembly here, and would drop the rows.
     [Theory]
-    [InlineData("Wohnt Hauptstraße 12a seit 2019", RedactKind.Address, "Hauptstraße 12a")]
-    [InlineData("in 10115 Berlin gemeldet", RedactKind.Address, "10115 Berlin")]
-    [InlineData("Tel. +49 (0)30 123 45 67 tagsüber", RedactKind.Phone, "+49 (0)30 123 45 67")]
-    [InlineData("Fax 030/1234567", RedactKind.Phone, "030/1234567")]
-    [InlineData("IBAN DE89 3704 0044 0532 0130 00 BIC", RedactKind.Iban, "DE89 3704 0044 0532 0130 00")]
-    [InlineData("Siehe www.beispiel.de/kontakt.", RedactKind.Url, "www.beispiel.de/kontakt")]
-    [InlineData("Mail an max.muster@beispiel.de bitte", RedactKind.Email, "max.muster@beispiel.de")]
-    public void Find_MatchesKindOnce(string text, RedactKind kind, string expected)
+    [InlineData("Wohnt Hauptstraße 12a seit 2019", nameof(RedactKind.Address), "Hauptstraße 12a")]
+    [InlineData("in 10115 Berlin gemeldet", nameof(RedactKind.Address), "10115 Berlin")]
+    [InlineData("Tel. +49 (0)30 123 45 67 tagsüber", nameof(RedactKind.Phone), "+49 (0)30 123 45 67")]
+    [InlineData("Fax 030/1234567", nameof(RedactKind.Phone), "030/1234567")]
+    [InlineData("Tel. (030) 12345678", nameof(RedactKind.Phone), "(030) 12345678")]
+    [InlineData("IBAN DE89 3704 0044 0532 0130 00 BIC", nameof(RedactKind.Iban), "DE89 3704 0044 0532 0130 00")]
+    [InlineData("Siehe www.beispiel.de/kontakt.", nameof(RedactKind.Url), "www.beispiel.de/kontakt")]
+    [InlineData("Mail an max.muster@beispiel.de bitte", nameof(RedactKind.Email), "max.muster@beispiel.de")]
+    public void Find_MatchesKindOnce(string text, string kind, string expected)
     {
         var hit = Assert.Single(Find(text, All));
 
-        Assert.Equal((kind, expected), (hit.Kind, hit.Text));
+        Assert.Equal((kind, expected), (hit.Kind.ToString(), hit.Text));
     }
 
     [Fact]

@@ -19,7 +19,7 @@ public static class RedactMatcher
         (RedactKind.Email, new Regex(@"[\w.+-]+@[\w-]+(?:\.[\w-]+)*\.[A-Za-z]{2,}")),
         (RedactKind.Iban, new Regex(@"\b[A-Z]{2}\d{2}(?: ?[A-Z0-9]{4}){2,7}(?: ?[A-Z0-9]{1,3})?\b")),
         (RedactKind.Url, new Regex(@"(?<![@\w.-])(?:(?:https?://|www\.)\S+|[\w-]+(?:\.[\w-]+)*\.[A-Za-z]{2,}/\S*)(?<![.,;:!?)])", RegexOptions.IgnoreCase)),
-        (RedactKind.Phone, new Regex(@"(?<![\w+])(?:\+\d{1,3} ?(?:\(0\) ?)?|0)\d+(?:(?: ?[/-] ?| )\d+)*")),
+        (RedactKind.Phone, new Regex(@"(?<![\w+])(?:\+\d{1,3} ?(?:\(0\) ?)?|0|\(0\d+\) ?)\d+(?:(?: ?[/-] ?| )\d+)*")),
         // Straße mit Hausnummer (auch „Berliner Straße 5“, „Am Ring 3“) oder PLZ + Ort.
         (RedactKind.Address, new Regex(@"\b(?:[A-ZÄÖÜ][\w-]*er |Am )?(?=[A-ZÄÖÜ])[\w-]*?(?i:" + StreetEnd + @") \d{1,4}(?: ?[a-zA-Z]\b|-\d{1,4})?" +
                                        @"|(?<![\d+])\b\d{5} [A-ZÄÖÜ][\w-]+(?: (?:am|an der|im) [A-ZÄÖÜ][\w-]+| \(\w+\))?")),
