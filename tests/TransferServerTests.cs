@@ -28,9 +28,11 @@ public sealed class TransferServerTests : IDisposable
         Environment.GetEnvironmentVariable("ELROTRO_TEST_" + name) ?? throw new InvalidOperationException($"ELROTRO_TEST_{name} fehlt");
 
     /// <summary>A target as the edit dialog would store it, RemoteDir pointing at this test's folder.</summary>
-    UploadTarget Target(UploadKind kind)
+    /// <param name="name">The kind by name: xunit can't serialize an enum of the program's assembly here and would drop the rows.</param>
+    UploadTarget Target(string name)
     {
-        string p = kind.ToString().ToUpperInvariant();
+        var kind = Enum.Parse<UploadKind>(name);
+        string p = name.ToUpperInvariant();
         string addr = Env(p);
         var t = new UploadTarget { Kind = kind, RemoteDir = Env(p + "_DIR").TrimEnd('/') + "/" + _sub };
         if (kind == UploadKind.WebDav)
@@ -46,14 +48,14 @@ public sealed class TransferServerTests : IDisposable
         return t;
     }
 
-    string Landed(UploadKind kind, string name) =>
-        Path.Combine(Env(kind.ToString().ToUpperInvariant() + "_ROOT"), _sub, name);
+    string Landed(string kind, string name) =>
+        Path.Combine(Env(kind.ToUpperInvariant() + "_ROOT"), _sub, name);
 
     [ServerTheory]
-    [InlineData(UploadKind.WebDav)]
-    [InlineData(UploadKind.Ftps)]
-    [InlineData(UploadKind.Sftp)]
-    public async Task Upload_CreatesRemoteFolderAndStoresSameBytes(UploadKind kind)
+    [InlineData(nameof(UploadKind.WebDav))]
+    [InlineData(nameof(UploadKind.Ftps))]
+    [InlineData(nameof(UploadKind.Sftp))]
+    public async Task Upload_CreatesRemoteFolderAndStoresSameBytes(string kind)
     {
         var src = _tmp.Write("bild.jpg", _data);
 
@@ -63,10 +65,10 @@ public sealed class TransferServerTests : IDisposable
     }
 
     [ServerTheory]
-    [InlineData(UploadKind.WebDav)]
-    [InlineData(UploadKind.Ftps)]
-    [InlineData(UploadKind.Sftp)]
-    public async Task SecondUpload_WithoutOverwrite_GetsNumberedName(UploadKind kind)
+    [InlineData(nameof(UploadKind.WebDav))]
+    [InlineData(nameof(UploadKind.Ftps))]
+    [InlineData(nameof(UploadKind.Sftp))]
+    public async Task SecondUpload_WithoutOverwrite_GetsNumberedName(string kind)
     {
         var src = _tmp.Write("bild.jpg", _data);
         var t = Target(kind);
@@ -80,19 +82,19 @@ public sealed class TransferServerTests : IDisposable
     }
 
     [ServerTheory]
-    [InlineData(UploadKind.WebDav, "OK – WebDAV erreichbar.")]
-    [InlineData(UploadKind.Ftps, "OK – FTPS-Verbindung hergestellt.")]
-    [InlineData(UploadKind.Sftp, "OK – SFTP-Verbindung hergestellt.")]
-    public async Task Test_ReachableServer_ReportsOk(UploadKind kind, string expected)
+    [InlineData(nameof(UploadKind.WebDav), "OK – WebDAV erreichbar.")]
+    [InlineData(nameof(UploadKind.Ftps), "OK – FTPS-Verbindung hergestellt.")]
+    [InlineData(nameof(UploadKind.Sftp), "OK – SFTP-Verbindung hergestellt.")]
+    public async Task Test_ReachableServer_ReportsOk(string kind, string expected)
     {
         Assert.Equal(expected, await TransferService.TestAsync(Target(kind), CancellationToken.None));
     }
 
     [ServerTheory]
-    [InlineData(UploadKind.WebDav)]
-    [InlineData(UploadKind.Ftps)]
-    [InlineData(UploadKind.Sftp)]
-    public async Task Test_ClosedPort_ReportsError(UploadKind kind)
+    [InlineData(nameof(UploadKind.WebDav))]
+    [InlineData(nameof(UploadKind.Ftps))]
+    [InlineData(nameof(UploadKind.Sftp))]
+    public async Task Test_ClosedPort_ReportsError(string kind)
     {
         // Ein eben freigegebener Port: dort hört niemand
         var l = new TcpListener(IPAddress.Loopback, 0);
@@ -100,7 +102,7 @@ public sealed class TransferServerTests : IDisposable
         int port = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
         var t = Target(kind);
-        if (kind == UploadKind.WebDav) t.Location = $"http://127.0.0.1:{port}";
+        if (kind == nameof(UploadKind.WebDav)) t.Location = $"http://127.0.0.1:{port}";
         else t.Port = port;
 
         Assert.StartsWith("Fehler: ", await TransferService.TestAsync(t, CancellationToken.None));
@@ -109,7 +111,7 @@ public sealed class TransferServerTests : IDisposable
     [ServerFact]
     public async Task Ftps_SelfSignedCertificate_RefusedUnlessAccepted()
     {
-        var t = Target(UploadKind.Ftps);
+        var t = Target(nameof(UploadKind.Ftps));
         t.AcceptAnyCertificate = false;
 
         Assert.StartsWith("Fehler: ", await TransferService.TestAsync(t, CancellationToken.None));
@@ -120,7 +122,7 @@ public sealed class TransferServerTests : IDisposable
     {
         var asked = new List<(string Host, string Fp)>();
         TransferService.ConfirmNewHostKey = (host, _, fp) => { asked.Add((host, fp)); return true; };
-        var t = Target(UploadKind.Sftp);
+        var t = Target(nameof(UploadKind.Sftp));
 
         await TransferService.TestAsync(t, CancellationToken.None);
         await TransferService.UploadAsync(t, _tmp.Write("bild.jpg", _data), null, CancellationToken.None);
@@ -129,7 +131,7 @@ public sealed class TransferServerTests : IDisposable
         var (host, fp) = Assert.Single(asked);
         Assert.Equal(Env("SFTP"), host);
         Assert.Equal(fp, SettingsStore.Current.PinnedHostKeys[host]);
-        Assert.True(File.Exists(Landed(UploadKind.Sftp, "bild.jpg")));
+        Assert.True(File.Exists(Landed(nameof(UploadKind.Sftp), "bild.jpg")));
     }
 
     [ServerFact]
@@ -141,11 +143,11 @@ public sealed class TransferServerTests : IDisposable
         TransferService.HostKeyChanged = (h, _, _) => changed.Add(h);
 
         await Assert.ThrowsAnyAsync<Exception>(() =>
-            TransferService.UploadAsync(Target(UploadKind.Sftp), _tmp.Write("bild.jpg", _data), null, CancellationToken.None));
+            TransferService.UploadAsync(Target(nameof(UploadKind.Sftp)), _tmp.Write("bild.jpg", _data), null, CancellationToken.None));
 
         Assert.Equal([host], changed);
         Assert.Equal("AAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAAA", SettingsStore.Current.PinnedHostKeys[host]);
-        Assert.False(Directory.Exists(Path.GetDirectoryName(Landed(UploadKind.Sftp, "bild.jpg"))));
+        Assert.False(Directory.Exists(Path.GetDirectoryName(Landed(nameof(UploadKind.Sftp), "bild.jpg"))));
     }
 
     public void Dispose()
