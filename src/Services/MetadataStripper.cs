@@ -144,7 +144,7 @@ public static class MetadataStripper
             if (!o.KeepOrientation) img.AutoOrient();
             var orientation = img.Orientation;
             // Der PNG-Schreiber legt Attribute als Textblöcke ab; exif:* (auch GPS) doppelt das Profil,
-            // persönliche Textfelder (Author, Copyright) sollen nicht zurückgeschrieben werden.
+            // persönliche Textfelder (Author, Copyright, comment) werden nicht zurückgeschrieben.
             foreach (var a in img.AttributeNames.Where(a => a.StartsWith("exif:") || a.StartsWith("icc:") || (!a.Contains(':') && IsPersonal(a))).ToList())
                 img.RemoveAttribute(a);
 
@@ -174,7 +174,6 @@ public static class MetadataStripper
             img.RemoveProfile("iptc");
             img.RemoveProfile("8bim");
             img.RemoveProfile("xmp");
-            img.RemoveAttribute("comment");
             if (!o.KeepColorProfile) img.RemoveProfile("icc");
         }
         frames.Write(tmp, format);
