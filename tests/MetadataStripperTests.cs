@@ -86,6 +86,14 @@ public sealed class MetadataStripperTests : IDisposable
     }
 
     [Fact]
+    public async Task All_RotatedPng_KeepsNoTextFields()
+    {
+        var dest = await Strip(Image("a.png", orientation: 6), StripMode.All);
+
+        Assert.DoesNotContain(MetadataStripper.Inspect(dest), e => e.Group == "Text");
+    }
+
+    [Fact]
     public async Task PersonalOnly_DropsGpsAndSerial_KeepsCameraModel()
     {
         var dest = await Strip(Image("a.webp"), StripMode.PersonalOnly);

@@ -144,8 +144,8 @@ public static class MetadataStripper
             if (!o.KeepOrientation) img.AutoOrient();
             var orientation = img.Orientation;
             // Der PNG-Schreiber legt Attribute als Textblöcke ab; exif:* (auch GPS) doppelt das Profil,
-            // persönliche Textfelder (Author, Copyright, comment) werden nicht zurückgeschrieben.
-            foreach (var a in img.AttributeNames.Where(a => a.StartsWith("exif:") || a.StartsWith("icc:") || (!a.Contains(':') && IsPersonal(a))).ToList())
+            // eigene Textfelder (im Modus "Alle" jedes, sonst die persönlichen) werden nicht zurückgeschrieben.
+            foreach (var a in img.AttributeNames.Where(a => a.StartsWith("exif:") || a.StartsWith("icc:") || (!a.Contains(':') && (o.Mode == StripMode.All || IsPersonal(a)))).ToList())
                 img.RemoveAttribute(a);
 
             if (o.Mode == StripMode.All)
