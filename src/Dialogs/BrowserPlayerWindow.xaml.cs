@@ -48,10 +48,10 @@ public partial class BrowserPlayerWindow : Window
                      + media + "<script>let z=1;addEventListener('wheel',e=>{z=Math.min(32,Math.max(.1,z*(e.deltaY<0?1.15:1/1.15)));document.getElementById('m').style.transform='scale('+z+')'});</script>";
             var dir = Path.Combine(Path.GetTempPath(), "ElroTro");
             Directory.CreateDirectory(dir);
-            // Every player uses the same file name, so opening another player overwrites the page
-            // of an earlier one.
-            var path = Path.Combine(dir, "player.html");
+            // Each player has its own page file, removed when its window closes.
+            var path = Path.Combine(dir, "player-" + Guid.NewGuid().ToString("N") + ".html");
             File.WriteAllText(path, html);
+            Closed += (_, _) => { try { File.Delete(path); } catch { } };
             Web.CoreWebView2.Navigate(new Uri(path).AbsoluteUri);
         }
         catch (Exception ex)

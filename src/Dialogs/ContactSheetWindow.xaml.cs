@@ -166,7 +166,8 @@ public partial class ContactSheetWindow : Window
         var queues = new List<PrintQueue>();
         try
         {
-            foreach (PrintQueue q in new LocalPrintServer().GetPrintQueues(
+            using var server = new LocalPrintServer();
+            foreach (PrintQueue q in server.GetPrintQueues(
                          new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections }))
                 queues.Add(q);
         }

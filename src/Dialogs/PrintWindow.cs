@@ -83,7 +83,8 @@ namespace ElroTro.Dialogs
             var queues = new List<PrintQueue>();
             try
             {
-                foreach (var q in new LocalPrintServer()
+                using var server = new LocalPrintServer();
+                foreach (var q in server
                          .GetPrintQueues(new[] { EnumeratedPrintQueueTypes.Local, EnumeratedPrintQueueTypes.Connections }))
                     queues.Add(q);
             }
@@ -335,7 +336,7 @@ namespace ElroTro.Dialogs
             PreviewHost.Child = page;
             PreviewHost.Width = plan.PageW;
             PreviewHost.Height = plan.PageH;
-            LblPages.Text = Loc.F("{0} Abzug(e) auf {1} Seite(n) – {2} pro Seite", copies, pages, per);
+            if (CurrentQueue != null) LblPages.Text = Loc.F("{0} Abzug(e) auf {1} Seite(n) – {2} pro Seite", copies, pages, per);
         }
 
         private void OnOptionChanged(object sender, RoutedEventArgs e) { if (!_loading) Refresh(); }

@@ -147,6 +147,8 @@ namespace ElroTro.Dialogs
             s.SlideshowStartsFullscreen = ChkSlideFs.IsChecked == true;
             s.HardwareAcceleration = ChkHw.IsChecked == true;
             s.UseOpenCl = ChkOcl.IsChecked == true;
+            // Another path drops the name stored for the previous editor.
+            if (TxtEditor.Text.Trim() != s.EditorPath) s.EditorName = "";
             s.EditorPath = TxtEditor.Text.Trim();
             // Saving marks the editor lookup as done, even with an empty path, so the user's
             // choice, including no editor, is kept.

@@ -92,7 +92,7 @@ internal static class ApngDecoder
             {
                 // Only chunks before the image data are copied into each frame PNG; later
                 // ancillary chunks are ignored.
-                if (c.Type is "IDAT" or "fcTL" or "fdAT" or "acTL") break;
+                if (c.Type is "IDAT" or "fcTL" or "fdAT") break;
                 if (c.Type is "PLTE" or "tRNS" or "gAMA" or "cHRM" or "sRGB" or "iCCP" or "sBIT" or "pHYs")
                     shared.Add(c);
             }

@@ -308,6 +308,6 @@ public static class FileAssociationService
         // Creates a zero-byte file once and reuses it; the dialog only needs a file with the right
         // extension.
         if (!File.Exists(sample)) File.WriteAllBytes(sample, Array.Empty<byte>());
-        Process.Start(new ProcessStartInfo("rundll32.exe", "shell32.dll,OpenAs_RunDLL " + sample) { UseShellExecute = true });
+        Process.Start(new ProcessStartInfo("rundll32.exe", "shell32.dll,OpenAs_RunDLL " + sample) { UseShellExecute = true })?.Dispose();
     }
 }
