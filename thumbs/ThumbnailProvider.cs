@@ -1,7 +1,6 @@
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Runtime.InteropServices.ComTypes;
-using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using ElroTro.Services;

@@ -1,8 +1,6 @@
 using ElroTro.Services;
-using Microsoft.Win32;
 using System.IO;
 using System.Windows;
-using System.Windows.Controls;
 
 
 namespace ElroTro.Dialogs;

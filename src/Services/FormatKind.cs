@@ -1,6 +1,3 @@
-using System.Windows.Interop;
-using Microsoft.Web.WebView2.Core;
-
 namespace ElroTro.Services;
 
 /// <summary>

@@ -1,9 +1,6 @@
 using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Serialization;
-using FluentFTP;
-using Renci.SshNet;
-using Renci.SshNet.Common;
 
 namespace ElroTro.Services;
 
