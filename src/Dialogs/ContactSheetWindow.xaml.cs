@@ -75,7 +75,7 @@ public partial class ContactSheetWindow : Window
     }
 
     private const double Dip = 96;            // DIPs pro Zoll
-    private const double CmToDip = 96.0 / 2.54;
+    private const double CmToDip = Dip / 2.54;
     private const double MarginDip = 0.5 * CmToDip;
     private const double GapDip = 0.3 * CmToDip;
     private const double CaptionH = 14;

@@ -21,8 +21,7 @@ public static class FileAssociationService
     /// <summary>CLSID des COM-Thumbnailproviders (ElroTro.Thumbs).</summary>
     public const string ThumbsClsid = "{7B1D4B2E-3C5A-4E0F-9A66-5D2F0E8C1A31}";
     /// <summary>
-    /// Event ID passed to SHChangeNotify after every registry change; the calls below pass the same
-    /// value as a literal.
+    /// Event ID passed to SHChangeNotify after every registry change.
     /// </summary>
     private const int SHCNE_ASSOCCHANGED = 0x08000000;
 
@@ -69,7 +68,7 @@ public static class FileAssociationService
             // ends up in that catch.
             p?.WaitForExit(30_000);
             if (p != null && p.ExitCode != 0) return $"regsvr32 meldete Fehlercode {p.ExitCode}.";
-            SHChangeNotify(0x08000000, 0, 0, 0);
+            SHChangeNotify(SHCNE_ASSOCCHANGED, 0, 0, 0);
             return null;
         }
         catch (Exception ex) { return ex.Message; }
@@ -100,7 +99,7 @@ public static class FileAssociationService
             }
             catch { /* read-only hive */ }
         }
-        SHChangeNotify(0x08000000, 0, 0, 0);
+        SHChangeNotify(SHCNE_ASSOCCHANGED, 0, 0, 0);
     }
     // Formate, deren Thumbnails der ElroTro.Thumbs-COM-Provider liefert
     public static readonly string[] ThumbsExts = { "psd", "afphoto", "af", "ao", "eps",
@@ -175,7 +174,7 @@ public static class FileAssociationService
                 using (var assoc = Registry.CurrentUser.CreateSubKey($@"Software\Classes\.{e}")!)
                     assoc.SetValue("", ProgId(e));
         }
-        SHChangeNotify(0x08000000, 0, 0, 0);
+        SHChangeNotify(SHCNE_ASSOCCHANGED, 0, 0, 0);
     }
 
     public static void Unregister(IEnumerable<string> extensions)
@@ -196,7 +195,7 @@ public static class FileAssociationService
             try { using var owp = Registry.CurrentUser.OpenSubKey($@"Software\Classes\.{e}\OpenWithProgids", true); owp?.DeleteValue(ProgId(e), false); } catch { }
             try { using var fa = Registry.CurrentUser.OpenSubKey($@"Software\{AppKeyName}\Capabilities\FileAssociations", true); fa?.DeleteValue("." + e, false); } catch { }
         }
-        SHChangeNotify(0x08000000, 0, 0, 0);
+        SHChangeNotify(SHCNE_ASSOCCHANGED, 0, 0, 0);
     }
 
     public static void UnregisterEverything()
@@ -207,7 +206,7 @@ public static class FileAssociationService
         try { Registry.CurrentUser.DeleteSubKeyTree($@"Software\{AppKeyName}", false); } catch { }
         try { using var reg = Registry.CurrentUser.OpenSubKey(@"Software\RegisteredApplications", true); reg?.DeleteValue(AppKeyName, false); } catch { }
         try { Registry.CurrentUser.DeleteSubKeyTree($@"Software\Classes\Applications\{Path.GetFileName(ExePath)}", false); } catch { }
-        SHChangeNotify(0x08000000, 0, 0, 0);
+        SHChangeNotify(SHCNE_ASSOCCHANGED, 0, 0, 0);
     }
 
     public static bool IsRegistered(string ext)
