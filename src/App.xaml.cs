@@ -57,13 +57,13 @@ public partial class App : Application
         }
 
         // The first argument not starting with "--" is the file to open; null when none is given.
-        string? startPathEarly = a.FirstOrDefault(x => !x.StartsWith("--", StringComparison.Ordinal));
+        string? startPath = a.FirstOrDefault(x => !x.StartsWith("--", StringComparison.Ordinal));
 
         // Zweitaufruf (Doppelklick auf ein Bild im Explorer): Datei an die
         // laufende Instanz übergeben und wieder schließen.
         if (!a.Contains("--associations",
             StringComparer.OrdinalIgnoreCase) && !SingleInstance.BecomePrimary()
-            && SingleInstance.SendToPrimary(startPathEarly))
+            && SingleInstance.SendToPrimary(startPath))
         { Shutdown(); return; }
 
         // From here on the process keeps running, so unhandled UI exceptions are reported instead
@@ -100,7 +100,6 @@ public partial class App : Application
                     MessageBoxButton.OK, MessageBoxImage.Error));
 
         // Start path is the same argument already sent to the primary when handoff failed.
-        var startPath = startPathEarly;
         var main = new MainWindow(startPath);
         if (a.Contains("--associations", StringComparer.OrdinalIgnoreCase))
             main.Loaded += (_, _) => new Dialogs.AssociationsWindow { Owner = main }.ShowDialog();

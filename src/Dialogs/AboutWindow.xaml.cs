@@ -53,7 +53,7 @@ public partial class AboutWindow : Window
     /// </summary>
     private static System.Windows.Controls.Border MakeChip(string text, bool accent)
     {
-        var b = new System.Windows.Controls.Border
+        return new System.Windows.Controls.Border
         {
             CornerRadius = new CornerRadius(12),
             Padding = new Thickness(10, 3, 10, 4),
@@ -63,7 +63,6 @@ public partial class AboutWindow : Window
             BorderThickness = new Thickness(1),
             Child = new System.Windows.Controls.TextBlock { Text = text, FontSize = 12 }
         };
-        return b;
     }
 
     private void OnLicenses(object sender, RoutedEventArgs e)

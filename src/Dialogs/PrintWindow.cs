@@ -179,7 +179,7 @@ namespace ElroTro.Dialogs
                     (Math.Abs(p.W - Math.Min(tw, th)) < 2 && Math.Abs(p.H - Math.Max(tw, th)) < 2));
             CmbPaper.SelectedItem = bestFit
                                     ?? CmbPaper.Items.Cast<PaperItem>().FirstOrDefault(p => p.Label.StartsWith("A4"))
-                                    ?? (object)CmbPaper.Items[0];
+                                    ?? CmbPaper.Items[0];
         }
 
         /// <summary>Selects the ticket's current resolution, else the first one the printer offers.</summary>

@@ -223,8 +223,7 @@ public sealed class FolderNavigator : IDisposable
     {
         _debounce?.Stop();
         // Keeps the same file selected across the rebuild before listeners are notified.
-        string? keep = Current;
-        Rebuild(keep);
+        Rebuild(keepFile: Current);
         ListChanged?.Invoke();
     }
 

@@ -158,8 +158,7 @@ public static class FormatCatalog
         // A string with no dot at all, like "png", is taken to already be an extension. The empty
         // string stays empty and finds nothing in ByExt.
         if (!s.StartsWith('.') && s.Contains('.')) s = Path.GetExtension(s);
-        s = s.TrimStart('.').ToLowerInvariant();
-        return s;
+        return s.TrimStart('.').ToLowerInvariant();
     }
 
     // Schneller Zugriff nach Pfad ohne erneutes Grep des Katalogs (z.B. in

@@ -54,8 +54,7 @@ public static class GhostscriptService
                 if (!Directory.Exists(gsDir)) continue;
                 // The search is recursive because the executable sits below a version-named folder
                 // under gs. Only the 64-bit console binary counts.
-                var versions = Directory.EnumerateFiles(gsDir, "gswin64c.exe", SearchOption.AllDirectories);
-                if (versions.Any()) return true;
+                if (Directory.EnumerateFiles(gsDir, "gswin64c.exe", SearchOption.AllDirectories).Any()) return true;
             }
         }
         catch

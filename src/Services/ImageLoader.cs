@@ -178,8 +178,7 @@ public static class ImageLoader
             var frame = decoder.Frames[0];
             int orientation = ReadOrientation(frame);
             var fmt   = frame.Format;
-            BitmapSource img = frame;
-            img = ImageOps.ApplyOrientation(img, orientation);
+            BitmapSource img = ImageOps.ApplyOrientation(frame, orientation);
             // Frozen so the bitmap can cross from the loader's worker thread to the UI thread.
             img.Freeze();
 

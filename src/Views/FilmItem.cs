@@ -24,8 +24,7 @@ public sealed class FilmItem : INotifyPropertyChanged
     {
         get
         {
-            var ext = Ext;
-            return ext is "JPG" or "JPEG" or "PNG" or "BMP" ? Visibility.Collapsed : Visibility.Visible;
+            return Ext is "JPG" or "JPEG" or "PNG" or "BMP" ? Visibility.Collapsed : Visibility.Visible;
         }
     }
     /// <summary>
