@@ -16,38 +16,38 @@ public partial class App : Application
 
         // Kommandos OHNE UI, OHNE Settings: Shell-Verben "Register for all
         // formats" / "Keep free formats".
-        string[] a = e.Args;
+        string[] args = e.Args;
         // Register-all wins over every other switch; each command branch shuts down right after
         // its work.
-        if (a.Contains("--register-all", StringComparer.OrdinalIgnoreCase))
+        if (args.Contains("--register-all", StringComparer.OrdinalIgnoreCase))
         {
             FileAssociationService.Register(
                 FormatCatalog.Formats.Where(f => f.InAssociations).Select(f => f.Ext),
-                a.Contains("--claim-free", StringComparer.OrdinalIgnoreCase));
+                args.Contains("--claim-free", StringComparer.OrdinalIgnoreCase));
             Shutdown();
             return;
         }
         // Only the first "--register=" argument counts; empty and blank entries in its comma list
         // are dropped, so "--register=jpg, ,png" registers two extensions.
-        string? prefixed = a.FirstOrDefault(x => x.StartsWith("--register=", StringComparison.OrdinalIgnoreCase));
+        string? prefixed = args.FirstOrDefault(x => x.StartsWith("--register=", StringComparison.OrdinalIgnoreCase));
         if (prefixed != null)
         {
             FileAssociationService.Register(
                 prefixed["--register=".Length..].Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries),
-                a.Contains("--claim-free", StringComparer.OrdinalIgnoreCase));
+                args.Contains("--claim-free", StringComparer.OrdinalIgnoreCase));
             Shutdown();
             return;
         }
         // --thumbs-handlers / --unregister-all: Handler für Windows-Miniaturansichten
         // ein- bzw. ausschalten.
-        if (a.Contains("--thumbs-handlers", StringComparer.OrdinalIgnoreCase))
+        if (args.Contains("--thumbs-handlers", StringComparer.OrdinalIgnoreCase))
         {
             // Only when neither register form matched does thumbnail handling run.
             FileAssociationService.SetThumbsHandlers(true);
             Shutdown();
             return;
         }
-        if (a.Contains("--unregister-all", StringComparer.OrdinalIgnoreCase))
+        if (args.Contains("--unregister-all", StringComparer.OrdinalIgnoreCase))
         {
             // Thumbnail handlers are switched off before the associations are removed.
             FileAssociationService.SetThumbsHandlers(false);
@@ -57,11 +57,11 @@ public partial class App : Application
         }
 
         // The first argument not starting with "--" is the file to open; null when none is given.
-        string? startPath = a.FirstOrDefault(x => !x.StartsWith("--", StringComparison.Ordinal));
+        string? startPath = args.FirstOrDefault(x => !x.StartsWith("--", StringComparison.Ordinal));
 
         // Zweitaufruf (Doppelklick auf ein Bild im Explorer): Datei an die
         // laufende Instanz übergeben und wieder schließen.
-        if (!a.Contains("--associations",
+        if (!args.Contains("--associations",
             StringComparer.OrdinalIgnoreCase) && !SingleInstance.BecomePrimary()
             && SingleInstance.SendToPrimary(startPath))
         { Shutdown(); return; }
@@ -101,7 +101,7 @@ public partial class App : Application
 
         // Start path is the same argument already sent to the primary when handoff failed.
         var main = new MainWindow(startPath);
-        if (a.Contains("--associations", StringComparer.OrdinalIgnoreCase))
+        if (args.Contains("--associations", StringComparer.OrdinalIgnoreCase))
             main.Loaded += (_, _) => new Dialogs.AssociationsWindow { Owner = main }.ShowDialog();
         // Setting MainWindow before Show lets the handoff server below find the window through
         // Current.MainWindow.

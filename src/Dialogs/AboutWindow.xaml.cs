@@ -19,8 +19,8 @@ public partial class AboutWindow : Window
     {
         InitializeComponent();
         Loc.Apply(this);
-        var asm = typeof(AboutWindow).Assembly.GetName().Version;
-        _versionText = asm == null ? "1.20" : $"{asm.Major}.{asm.Minor}";
+        var version = typeof(AboutWindow).Assembly.GetName().Version;
+        _versionText = version == null ? "1.20" : $"{version.Major}.{version.Minor}";
         LblVersion.Text = Loc.F("Version {0}", _versionText);
 
         // Format names are shown as-is and are not passed through Loc, unlike the feature names
@@ -69,10 +69,10 @@ public partial class AboutWindow : Window
     {
         try
         {
-            var doc = Path.Combine(AppContext.BaseDirectory, "licenses");
+            var licensesDir = Path.Combine(AppContext.BaseDirectory, "licenses");
             // UseShellExecute lets the shell open the folder in Explorer; starting a directory
             // path fails without it.
-            if (Directory.Exists(doc)) Process.Start(new ProcessStartInfo(doc) { UseShellExecute = true });
+            if (Directory.Exists(licensesDir)) Process.Start(new ProcessStartInfo(licensesDir) { UseShellExecute = true });
             else MessageBox.Show(this, Loc.T("Der Ordner „licenses“ wurde nicht gefunden."), "ElroTro", MessageBoxButton.OK, MessageBoxImage.Information);
         }
         catch (Exception ex) { MessageBox.Show(this, ex.Message, "ElroTro", MessageBoxButton.OK, MessageBoxImage.Warning); }

@@ -514,8 +514,8 @@ public partial class ContactSheetWindow : Window
         if (CmbPaper.SelectedItem is PaperItem paper && paper.Size != null)
             ticket.PageMediaSize = paper.Size;
 
-        if (CmbQuality.SelectedItem is QualityItem q2)
-            ticket.PageResolution = q2.Res;
+        if (CmbQuality.SelectedItem is QualityItem quality)
+            ticket.PageResolution = quality.Res;
 
         // The printer merges the ticket and may adjust unsupported values. If validation throws,
         // the unvalidated ticket is used.

@@ -127,7 +127,7 @@ namespace ElroTro.Dialogs
             // The previous flag is saved and restored so this method also works while the
             // constructor is still loading, and clearing the lists does not set off a Refresh
             // through the selection handlers.
-            bool ld = _loading; _loading = true;
+            bool wasLoading = _loading; _loading = true;
             CmbPaper.Items.Clear();
             CmbQuality.Items.Clear();
 
@@ -165,7 +165,7 @@ namespace ElroTro.Dialogs
 
             SelectPaperFromTicket(ticket);
             SelectQualityFromTicket(ticket);
-            _loading = ld;
+            _loading = wasLoading;
         }
 
         /// <summary>Selects the paper matching the ticket's borderless default (falls back to A4).</summary>

@@ -146,14 +146,14 @@ internal static class EmbeddedPreview
             fs.Position = 0;
             // Vorschaublock liegt am Datei-Anfang; gelesene Struktur aus den ersten ~6 MB suchen.
             var buf2 = new byte[(int)Math.Min(fs.Length, 6L << 20)];
-            int r2 = 0;
-            while (r2 < buf2.Length)
+            int read = 0;
+            while (read < buf2.Length)
             {
-                int n = fs.Read(buf2, r2, buf2.Length - r2);
+                int n = fs.Read(buf2, read, buf2.Length - read);
                 if (n <= 0) break;
-                r2 += n;
+                read += n;
             }
-            string txt = Encoding.Latin1.GetString(buf2, 0, r2);
+            string txt = Encoding.Latin1.GetString(buf2, 0, read);
             int begin = txt.IndexOf("%%BeginPreview:", StringComparison.Ordinal);
             if (begin < 0) return false;
             // When no line break follows, eol is -1 and Substring throws; the outer catch then

@@ -29,7 +29,7 @@ internal static class HeifSequence
         try
         {
             using var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
-            var jointPict = false;
+            var hasSequenceBrand = false;
             long offset = 0;
             // Walks at most 64 top-level boxes, so a file made of many tiny boxes cannot loop for
             // long.
@@ -71,14 +71,14 @@ internal static class HeifSequence
                         if (c == 4) continue; // minor_version
                         var brand = Encoding.ASCII.GetString(ft, c, 4);
                         if (brand == "msf1" || brand == "hevc" || brand == "hevx")
-                            jointPict = true;
+                            hasSequenceBrand = true;
                     }
                     // ftyp must come before moov. Otherwise line 328 rejects the moov.
-                    if (!jointPict) return null; // kein HEIF/AVIF-Familienname
+                    if (!hasSequenceBrand) return null; // kein HEIF/AVIF-Familienname
                 }
                 else if (type == "moov")
                 {
-                    if (!jointPict) return null;
+                    if (!hasSequenceBrand) return null;
                     long moovContent = boxSize - boxHdrLen;
                     // The size is checked before the allocation, so a forged moov size never
                     // reaches new byte[].
@@ -138,9 +138,9 @@ internal static class HeifSequence
 
             // The entry count is clamped, but the real bound is the stts.end check. Each entry is
             // 8 bytes after 4 bytes of version/flags and 4 bytes of count.
-            uint scnt = Math.Min(U32(b, stts.start + 4), 1_000_000u);
+            uint entryCount = Math.Min(U32(b, stts.start + 4), 1_000_000u);
             var result = new List<TimeSpan>();
-            for (int r = 0; r < (int)scnt && result.Count < MaxSamples; r++)
+            for (int r = 0; r < (int)entryCount && result.Count < MaxSamples; r++)
             {
                 int p = stts.start + 8 + r * 8;
                 if (p + 8 > stts.end) break;

@@ -241,9 +241,9 @@ public static class ImageLoader
     {
         try
         {
-            string e0 = FormatCatalog.NormalizeExt(Path.GetExtension(path));
+            string ext = FormatCatalog.NormalizeExt(Path.GetExtension(path));
             var settings = new ImageMagick.MagickReadSettings();
-            ApplyVectorSettings(settings, e0, 200);
+            ApplyVectorSettings(settings, ext, 200);
 
             if (animated)
             {
@@ -256,13 +256,13 @@ public static class ImageLoader
                     // Bei optimierten, animierten Formaten (WebP/AVIF u.a.) enthalten die Folgebilder oft nur
                     // die jeweils veränderten Bildbereiche – Verschiebung und Transparenz sind dort beabsichtigt.
                     // Vollbilder entstehen erst durch Überlagern.
-                    if (e0 is "gif" or "webp" or "avif" or "png") col.Coalesce();
+                    if (ext is "gif" or "webp" or "avif" or "png") col.Coalesce();
                     // Pixel count of one frame. Example: 1920×1080 ≈ 2.07 million pixels allows
                     // 600 million / 2.07 million ≈ 289 frames.
-                    long bpp = Convert.ToInt64(col[0].Width) * Convert.ToInt64(col[0].Height);
+                    long framePixels = Convert.ToInt64(col[0].Width) * Convert.ToInt64(col[0].Height);
                     // At least 2 frames even for huge images, so the result still counts as an
                     // animation; this can exceed the pixel budget.
-                    int n = (int)Math.Max(2, Math.Min(col.Count, MaxAnimatedPixels / Math.Max(1, bpp)));
+                    int n = (int)Math.Max(2, Math.Min(col.Count, MaxAnimatedPixels / Math.Max(1, framePixels)));
 
                     r.Frames.Clear(); r.Delays.Clear();
                     for (int i = 0; i < n; i++)
@@ -306,11 +306,11 @@ public static class ImageLoader
         catch (Exception ex)
         {
             string msg = ex.Message;
-            string e0 = FormatCatalog.NormalizeExt(Path.GetExtension(path));
+            string ext = FormatCatalog.NormalizeExt(Path.GetExtension(path));
             // A message mentioning "gs" is taken to mean Ghostscript is missing; the user then
             // gets a hint about installing it.
-            if (IsGhostscriptVector(e0) && msg.Contains("gs", StringComparison.OrdinalIgnoreCase))
-                msg += e0 == "eps"
+            if (IsGhostscriptVector(ext) && msg.Contains("gs", StringComparison.OrdinalIgnoreCase))
+                msg += ext == "eps"
                     ? Loc.T(" (EPS benötigt Ghostscript – Menü → „Ghostscript installieren“)")
                     : Loc.T(" (PDF, AI und PS benötigen Ghostscript – Menü → „Ghostscript installieren“)");
             errors.Add("ImageMagick: " + msg);
@@ -343,9 +343,9 @@ public static class ImageLoader
     /// </summary>
     public static BitmapSource? TryQuickFirstFrame(string path)
     {
-        string ex = FormatCatalog.NormalizeExt(Path.GetExtension(path));
+        string ext = FormatCatalog.NormalizeExt(Path.GetExtension(path));
         // The other formats have no fast path; null means the caller waits for the full load.
-        if (ex != "gif" && ex != "apng" && ex != "webp") return null;     // WIC: nur Standardformate
+        if (ext != "gif" && ext != "apng" && ext != "webp") return null;     // WIC: nur Standardformate
         try
         {
             using var fs = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);

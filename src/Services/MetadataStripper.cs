@@ -92,10 +92,10 @@ public static class MetadataStripper
     public static Task<string> StripAsync(string path, StripOptions options) =>
         Task.Run(() => Strip(path, options));
 
-    private static string Strip(string path, StripOptions o)
+    private static string Strip(string path, StripOptions options)
     {
         string ext = Path.GetExtension(path);
-        string dest = o.Overwrite
+        string dest = options.Overwrite
             ? path
             : Path.Combine(Path.GetDirectoryName(path)!, Path.GetFileNameWithoutExtension(path) + "_bereinigt" + ext);
         // Erst in eine temporäre Datei schreiben, das Ziel wird nur bei Erfolg ersetzt.
@@ -104,22 +104,22 @@ public static class MetadataStripper
         {
             string fmt = FormatCatalog.NormalizeExt(ext);
             bool jpeg = fmt is "jpg" or "jpeg" or "jpe" or "jfif";
-            int orientation = o.Mode == StripMode.All && (jpeg || fmt == "png") ? ReadOrientation(path) : 1;
+            int orientation = options.Mode == StripMode.All && (jpeg || fmt == "png") ? ReadOrientation(path) : 1;
 
             // Lossless only while the picture stays upright without touching pixels: no rotation
             // tag, or a JPEG that keeps it in a minimal EXIF block. PNG re-encoding is lossless anyway.
-            if (o.Mode == StripMode.All && orientation <= 1 && (jpeg || fmt == "png"))
+            if (options.Mode == StripMode.All && orientation <= 1 && (jpeg || fmt == "png"))
             {
                 byte[] src = File.ReadAllBytes(path);
-                File.WriteAllBytes(tmp, jpeg ? StripJpeg(src, o.KeepColorProfile, null) : StripPng(src, o.KeepColorProfile));
+                File.WriteAllBytes(tmp, jpeg ? StripJpeg(src, options.KeepColorProfile, null) : StripPng(src, options.KeepColorProfile));
             }
-            else if (o.Mode == StripMode.All && jpeg && o.KeepOrientation)
+            else if (options.Mode == StripMode.All && jpeg && options.KeepOrientation)
             {
-                File.WriteAllBytes(tmp, StripJpeg(File.ReadAllBytes(path), o.KeepColorProfile, OrientationExif(orientation).ToByteArray()));
+                File.WriteAllBytes(tmp, StripJpeg(File.ReadAllBytes(path), options.KeepColorProfile, OrientationExif(orientation).ToByteArray()));
             }
             else
             {
-                Reencode(path, tmp, o);
+                Reencode(path, tmp, options);
             }
             File.Move(tmp, dest, overwrite: true);
         }
@@ -133,7 +133,7 @@ public static class MetadataStripper
         return dest;
     }
 
-    private static void Reencode(string path, string tmp, StripOptions o)
+    private static void Reencode(string path, string tmp, StripOptions options)
     {
         // Alle Frames lesen, damit GIF/WebP-Animationen und mehrseitige TIFFs erhalten bleiben.
         using var frames = new MagickImageCollection(path);
@@ -141,22 +141,22 @@ public static class MetadataStripper
         foreach (var img in frames)
         {
             // Ohne Orientierungsfeld müssen die Pixel selbst aufrecht stehen.
-            if (!o.KeepOrientation) img.AutoOrient();
+            if (!options.KeepOrientation) img.AutoOrient();
             var orientation = img.Orientation;
             // Der PNG-Schreiber legt Attribute als Textblöcke ab; exif:* (auch GPS) doppelt das Profil,
             // eigene Textfelder (im Modus "Alle" jedes, sonst die persönlichen) werden nicht zurückgeschrieben.
-            foreach (var a in img.AttributeNames.Where(a => a.StartsWith("exif:") || a.StartsWith("icc:") || (!a.Contains(':') && (o.Mode == StripMode.All || IsPersonal(a)))).ToList())
+            foreach (var a in img.AttributeNames.Where(a => a.StartsWith("exif:") || a.StartsWith("icc:") || (!a.Contains(':') && (options.Mode == StripMode.All || IsPersonal(a)))).ToList())
                 img.RemoveAttribute(a);
 
-            if (o.Mode == StripMode.All)
+            if (options.Mode == StripMode.All)
             {
                 var icc = img.GetProfile("icc");
                 img.Strip();
                 // Strip() schließt für PNG auch iCCP/eXIf vom Schreiben aus; behaltene Blöcke sollen hinein.
                 img.RemoveArtifact("png:exclude-chunk");
                 // As a raw profile, so no colour conversion happens on re-adding.
-                if (o.KeepColorProfile && icc != null) img.SetProfile(icc);
-                if (o.KeepOrientation && orientation > OrientationType.TopLeft)
+                if (options.KeepColorProfile && icc != null) img.SetProfile(icc);
+                if (options.KeepOrientation && orientation > OrientationType.TopLeft)
                     img.SetProfile(OrientationExif((int)orientation));
                 continue;
             }
@@ -167,14 +167,14 @@ public static class MetadataStripper
                 foreach (var v in exif.Values.ToList())
                     if (v.Tag.Ifd == ExifIfds.Gps || IsPersonal(v.Tag.ToString()))
                         exif.RemoveValue(v.Tag);
-                if (!o.KeepOrientation) exif.RemoveValue(ExifTag.Orientation);
+                if (!options.KeepOrientation) exif.RemoveValue(ExifTag.Orientation);
                 img.SetProfile(exif);
             }
             // IPTC steckt in JPEGs zusätzlich im Photoshop-Block (8BIM).
             img.RemoveProfile("iptc");
             img.RemoveProfile("8bim");
             img.RemoveProfile("xmp");
-            if (!o.KeepColorProfile) img.RemoveProfile("icc");
+            if (!options.KeepColorProfile) img.RemoveProfile("icc");
         }
         frames.Write(tmp, format);
     }

@@ -70,17 +70,17 @@ public static class TransferService
         string dst = Path.Combine(t.Location, Path.GetFileName(src));
         if (!t.Overwrite) dst = UniquePath(dst);
 
-        const int buf = 1 << 20;
+        const int bufferSize = 1 << 20;
         // The source is opened with share flags that allow other writers or deletion while it is
         // being read.
-        await using var input = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Write | FileShare.Delete, buf, true);
-        await using var output = new FileStream(dst, FileMode.Create, FileAccess.Write, FileShare.None, buf, true);
-        var b = new byte[buf];
+        await using var input = new FileStream(src, FileMode.Open, FileAccess.Read, FileShare.Read | FileShare.Write | FileShare.Delete, bufferSize, true);
+        await using var output = new FileStream(dst, FileMode.Create, FileAccess.Write, FileShare.None, bufferSize, true);
+        var buffer = new byte[bufferSize];
         long total = input.Length, done = 0;
         int n;
-        while ((n = await input.ReadAsync(b, ct)) > 0)
+        while ((n = await input.ReadAsync(buffer, ct)) > 0)
         {
-            await output.WriteAsync(b.AsMemory(0, n), ct);
+            await output.WriteAsync(buffer.AsMemory(0, n), ct);
             done += n;
             // An empty source reports 1 (done) instead of dividing by zero.
             progress?.Report(total == 0 ? 1 : (double)done / total);

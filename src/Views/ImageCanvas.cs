@@ -36,7 +36,7 @@ public sealed class ImageCanvas : Grid
     private readonly TranslateTransform _centerShift = new();
     private readonly TranslateTransform _pos = new();
     private double _contentW, _contentH; // pixel w/h of the currently displayed image
-    private double _s = 1.0;             // device-independent zoom (× Dpi = image px per physical px)
+    private double _dipZoom = 1.0;       // device-independent zoom (× Dpi = image px per physical px)
     private Point _center;               // viewport point mapped from the displayed image center
     private bool _fit = true;            // true: auto-fit; manual zoom switches it off
     private int _rotation;              // view rotation in degrees clockwise
@@ -54,7 +54,7 @@ public sealed class ImageCanvas : Grid
     public double ContentPixelWidth => _contentW;
     public double ContentPixelHeight => _contentH;
     /// <summary>Zoom as fraction of physical pixels: image px per screen px (1.0 = 100%).</summary>
-    public double Zoom => _s * Dpi;
+    public double Zoom => _dipZoom * Dpi;
     public bool IsFit => _fit;
     /// <summary>Fires after every zoom/pan/layout change (for status bar etc.).</summary>
     public event Action? ZoomChanged;
@@ -88,8 +88,8 @@ public sealed class ImageCanvas : Grid
         // Pivoting is handled by _centerShift, so the render origin stays at the host's top-left.
         _host.RenderTransformOrigin = new global::System.Windows.Point(0, 0);
         // Order matters: the center shift moves the content center to the origin, so rotate and
-        // scale pivot about it, and pos then places it at _center. Example: a 400×300 image at _s
-        // 0.5 with _center (500,350) maps pixel (200,150) to (0,0) and then to (500,350).
+        // scale pivot about it, and pos then places it at _center. Example: a 400×300 image at
+        // _dipZoom 0.5 with _center (500,350) maps pixel (200,150) to (0,0) and then to (500,350).
         TransformGroup tg = new();
         tg.Children.Add(_centerShift);
         tg.Children.Add(_rotate);
@@ -141,7 +141,7 @@ public sealed class ImageCanvas : Grid
                     || System.Math.Abs(_contentH - src.PixelHeight) > 0.5;
         // Manual zoom keeps the same screen size: a sharper raster of the same picture gets a
         // correspondingly smaller scale.
-        if (resized && !resetView && !_fit && _contentW > 0) _s *= _contentW / src.PixelWidth;
+        if (resized && !resetView && !_fit && _contentW > 0) _dipZoom *= _contentW / src.PixelWidth;
         _contentW = src.PixelWidth;
         _contentH = src.PixelHeight;
         _host.Width = _contentW;
@@ -233,8 +233,8 @@ public sealed class ImageCanvas : Grid
     public void Clear() { SetImage(null); }
 
     /// <summary>Rotated content extents (rotation is clockwise multiples of 90°).</summary>
-    private double RW => (_rotation % 180 != 0) ? _contentH : _contentW;
-    private double RH => (_rotation % 180 != 0) ? _contentW : _contentH;
+    private double RotatedWidth => (_rotation % 180 != 0) ? _contentH : _contentW;
+    private double RotatedHeight => (_rotation % 180 != 0) ? _contentW : _contentH;
 
     /// <summary>Fit-to-window: contain the image at or below 1:1 (never upscale past 100%
     /// unless AllowUpscaleToFit is set).</summary>
@@ -244,11 +244,11 @@ public sealed class ImageCanvas : Grid
         // once a size exists.
         if (!HasContent || ActualWidth < 1 || ActualHeight < 1) return;
         _fit = true;
-        double fit = Math.Min(ActualWidth / RW, ActualHeight / RH);
+        double fit = Math.Min(ActualWidth / RotatedWidth, ActualHeight / RotatedHeight);
         // Without upscaling, the fit stops at 1 image pixel per physical pixel. Example: at 150%
         // DPI the cap is 0.667, which gives Zoom 1.0.
         double cap = AllowUpscaleToFit ? double.MaxValue : 1.0 / Dpi;
-        _s = Math.Min(fit, cap);
+        _dipZoom = Math.Min(fit, cap);
         _center = new Point(ActualWidth / 2, ActualHeight / 2);
         Apply();
     }
@@ -269,26 +269,26 @@ public sealed class ImageCanvas : Grid
         SetZoomAround(1.0 / Dpi, anchor ?? new Point(ActualWidth / 2, ActualHeight / 2));
     }
 
-    public void SetZoomAround(double newS, Point anchor)
+    public void SetZoomAround(double newDipZoom, Point anchor)
     {
         if (!HasContent) return;
         // 2%..6400% image px per physical px, expressed as device-independent scale.
         double min = 0.02 / Dpi, max = 64.0 / Dpi;
-        newS = Math.Clamp(newS, min, max);
-        double ratio = newS / _s;
+        newDipZoom = Math.Clamp(newDipZoom, min, max);
+        double ratio = newDipZoom / _dipZoom;
         // Scales the center's offset from the anchor by the same ratio, so the image point under
         // the anchor stays put. Example: anchor 100, center 300, ratio 2 gives a new center of
         // 500.
         _center = new Point(anchor.X + (_center.X - anchor.X) * ratio,
                             anchor.Y + (_center.Y - anchor.Y) * ratio);
-        _s = newS;
+        _dipZoom = newDipZoom;
         _fit = false;
         Clamp();
         Apply();
     }
 
     public void ZoomBy(double factor, Point? anchor = null)
-        => SetZoomAround(_s * factor, anchor ?? new Point(ActualWidth / 2, ActualHeight / 2));
+        => SetZoomAround(_dipZoom * factor, anchor ?? new Point(ActualWidth / 2, ActualHeight / 2));
 
     /// <summary>Zoom to an absolute percentage of physical pixels (1.0 = 100%), anchored at center.</summary>
     public void SetZoomPercent(double percent)
@@ -317,7 +317,7 @@ public sealed class ImageCanvas : Grid
 
     private void Clamp()
     {
-        double vw = RW * _s, vh = RH * _s;
+        double vw = RotatedWidth * _dipZoom, vh = RotatedHeight * _dipZoom;
         double cx = _center.X, cy = _center.Y;
         if (vw <= ActualWidth) cx = ActualWidth / 2;
         else cx = Math.Clamp(cx, ActualWidth - vw / 2, vw / 2);
@@ -330,7 +330,7 @@ public sealed class ImageCanvas : Grid
     {
         _centerShift.X = -_contentW / 2;
         _centerShift.Y = -_contentH / 2;
-        _scale.ScaleX = _scale.ScaleY = _s;
+        _scale.ScaleX = _scale.ScaleY = _dipZoom;
         _pos.X = _center.X;
         _pos.Y = _center.Y;
         // At 200% and above, nearest neighbour shows individual pixels crisply. Below that, Fant
@@ -338,7 +338,7 @@ public sealed class ImageCanvas : Grid
         RenderOptions.SetBitmapScalingMode(_img, Zoom >= 2.0
             ? BitmapScalingMode.NearestNeighbor : BitmapScalingMode.Fant);
         // The one-pixel slack absorbs rounding, so a fitted image does not show the pan cursor.
-        Cursor = (RW * _s > ActualWidth + 1 || RH * _s > ActualHeight + 1)
+        Cursor = (RotatedWidth * _dipZoom > ActualWidth + 1 || RotatedHeight * _dipZoom > ActualHeight + 1)
             ? Cursors.SizeAll : Cursors.Arrow;
         ZoomChanged?.Invoke();
     }
@@ -361,7 +361,7 @@ public sealed class ImageCanvas : Grid
         // One notch (Delta 120) zooms by 1.18×, two notches by about 1.39×, and negative deltas
         // zoom out by the reciprocal.
         double factor = Math.Pow(1.18, e.Delta / 120.0);
-        SetZoomAround(_s * factor, e.GetPosition(this));
+        SetZoomAround(_dipZoom * factor, e.GetPosition(this));
         e.Handled = true;
     }
 

@@ -542,11 +542,11 @@ public partial class ViewerView : UserControl
         m.Items.Add(new Separator());
         m.Items.Add(Item("Per E-Mail senden …", Mail, file));
         m.Items.Add(Item("In Ordner / Cloud hochladen oder kopieren …", Upload, file));
-        var target0 = s.UploadTargets.FirstOrDefault(t => t.Id == s.DefaultUploadTargetId);
-        if (target0 != null)
+        var defaultTarget = s.UploadTargets.FirstOrDefault(t => t.Id == s.DefaultUploadTargetId);
+        if (defaultTarget != null)
         {
-            var quick = Item("Schnell: nach „{0}“ kopieren", () => QuickUpload(target0), file);
-            quick.Header = Loc.F("Schnell: nach „{0}“ kopieren", target0.Name);
+            var quick = Item("Schnell: nach „{0}“ kopieren", () => QuickUpload(defaultTarget), file);
+            quick.Header = Loc.F("Schnell: nach „{0}“ kopieren", defaultTarget.Name);
             m.Items.Add(quick);
         }
         m.Items.Add(new Separator());
