@@ -5,7 +5,7 @@ namespace ElroTro.Services;
 
 /// <summary>
 /// Zentraler Katalog aller unterstützten Formate. Quelle der Wahrheit für
-/// "Unterstützte Formate", OpenFileDialog-Filter und So-geht's (README §10.3).
+/// "Unterstützte Formate", OpenFileDialog-Filter und So-geht's.
 /// </summary>
 public static class FormatCatalog
 {
@@ -180,8 +180,7 @@ public static class FormatCatalog
         return ByExt.TryGetValue(ext, out var f) ? f : null;
     }
 
-    // Einheitlicher Filter: eine Kategorie mit allen Endungen + "Alle Dateien"
-    // (README §11.6).
+    // Einheitlicher Filter: eine Kategorie mit allen Endungen + "Alle Dateien".
     public static string OpenFileDialogFilter()
     {
         // Distinct only drops exact duplicates of the "*.ext" string. The catalog entries are

@@ -6,7 +6,7 @@ namespace ElroTro.Services;
 
 // Ghostscript ist eine optionale Zusatz-Installation (winget-ID ArtifexSoftware.GhostScript)
 // für EPS/PS/PDF. Ohne eingebaute Verteiler-Lizenzen aktivieren wir NIE stillschweigend
-// ein Nachladen aus dem Netz — der Nutzer bestätigt die Installation explizit (#8).
+// ein Nachladen aus dem Netz — der Nutzer bestätigt die Installation explizit.
 public static class GhostscriptService
 {
     // Vendor-Download-Seite — Fallback, falls winget nicht vorhanden ist.

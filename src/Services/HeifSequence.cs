@@ -7,7 +7,7 @@ namespace ElroTro.Services;
 /// Sequenzen nutzen den 'pict'-Handler, Motion-Fotos ('msf1') und .heics-/.heifs-
 /// Derivate den 'vide'-Handler — beide werden berücksichtigt. WIC zeigt nur den
 /// ersten Durchgang, per Parser lesen wir die Per-Bild-Zeiten aus dem derzeit
-/// führenden Handler-Typ im moov und liefern sie an ImageViewer.AnimationDelays.
+/// führenden Handler-Typ im moov und liefern sie an LoadedImage.Delays.
 internal static class HeifSequence
 {
     // Obergrenze für den einzulesenden moov-Box-Inhalt und die Framezahl, damit
@@ -73,7 +73,7 @@ internal static class HeifSequence
                         if (brand == "msf1" || brand == "hevc" || brand == "hevx")
                             hasSequenceBrand = true;
                     }
-                    // ftyp must come before moov. Otherwise line 328 rejects the moov.
+                    // ftyp must come before moov. Otherwise the moov branch below rejects it.
                     if (!hasSequenceBrand) return null; // kein HEIF/AVIF-Familienname
                 }
                 else if (type == "moov")

@@ -88,7 +88,7 @@ public static class ImageLoader
         // FinishAnimatedAvif clears it again when the animation decoded fully.
         if (ext == "avif" && animated) r.BrowserRecommended = true;
         // Raw also appears here, but in practice it is handled by the switch above and returns or
-        // throws there, so this branch serves Modern, Project, Other and detected animations.
+        // throws there, so this branch serves Modern, Photoshop, Other and detected animations.
         if (info.Kind is FormatKind.Modern or FormatKind.Photoshop or FormatKind.Raw or FormatKind.Other || animated)
         {
             // Sequences go to ImageMagick first because the WIC path returns one frame only; WIC

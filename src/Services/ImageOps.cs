@@ -7,7 +7,7 @@ using ImageMagick;
 
 namespace ElroTro.Services;
 
-/// <summary>Bildoperationen: Orientierung/Rotation, Verkleinerung, MagickNET-Konvertierung, Schwärzen von Bereichen.</summary>
+/// <summary>Bildoperationen: Orientierung/Rotation, Verkleinerung, Magick.NET-Konvertierung, Schwärzen von Bereichen.</summary>
 public static class ImageOps
 {
     /// <summary>Wendet einen EXIF-Orientierungswert (1–8) auf das Bild an.</summary>

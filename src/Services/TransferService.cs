@@ -5,7 +5,7 @@ using Renci.SshNet;
 namespace ElroTro.Services;
 
 /// <summary>
-/// AP14–17 / AR7: copies one converted file to a configured upload target
+/// Copies one converted file to a configured upload target
 ///   • Folder  — a local/mapped drive: plain copy, creates the folder
 ///   • WebDAV  — PUT over HTTP(S) with Basic auth
 ///   • FTPS    — explicit TLS via FluentFTP (port 21) or implicit TLS (port 990)
@@ -202,7 +202,7 @@ public static class TransferService
         progress?.Report(1);
     }
 
-    /// <summary>Host-key verification for SFTP (B3): callback asking whether an UNKNOWN host key
+    /// <summary>Host-key verification for SFTP: callback asking whether an UNKNOWN host key
     /// should be trusted (host, type, fingerprint).</summary>
     public static Func<string, string, string, bool>? ConfirmNewHostKey { get; set; }
     /// <summary>Called when the host key CHANGED vs. the pinned one — likely a MITM (host, type, fingerprint).</summary>

@@ -15,7 +15,7 @@ public sealed class UploadTarget
     public string Name { get; set; } = "Neues Ziel";
     public UploadKind Kind { get; set; }
 
-    /// <summary>Zielordner bei LocalFolder, sonst der Host (Name oder IP).</summary>
+    /// <summary>Zielordner bei Folder, sonst der Host (Name oder IP).</summary>
     public string Location { get; set; } = "";
     public int Port { get; set; }
 
