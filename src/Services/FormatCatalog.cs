@@ -161,8 +161,7 @@ public static class FormatCatalog
         return s.TrimStart('.').ToLowerInvariant();
     }
 
-    // Schneller Zugriff nach Pfad ohne erneutes Grep des Katalogs (z.B. in
-    // ImageLoader.CanAnimate, das pro Stub-/Animations-Entscheid aufgerufen wird).
+    // Schneller Zugriff nach Pfad ohne erneutes Grep des Katalogs.
     public static bool IsSupported(string path)
     {
         // A path with no extension gives "" here, so the result is false rather than an exception.
